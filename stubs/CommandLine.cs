@@ -26,10 +26,14 @@ namespace CommandLine
     [AttributeUsage(AttributeTargets.Property)]
     public sealed class ParserStateAttribute : Attribute
     {
+        internal static PropertyInfo PropertyOf(object options)
+        {
+            return options.GetType().GetProperties().FirstOrDefault(p => p.IsDefined(typeof(ParserStateAttribute)));
+        }
+
         internal static IParserState Of(object options)
         {
-            var property = options.GetType().GetProperties().FirstOrDefault(p => p.IsDefined(typeof(ParserStateAttribute)));
-            return (IParserState)property?.GetValue(options);
+            return (IParserState)PropertyOf(options)?.GetValue(options);
         }
     }
 
@@ -73,7 +77,7 @@ namespace CommandLine
                 if (option != null && option.Required)
                     state.Errors.Add(string.Format("required option -{0}, --{1} is missing", option.ShortName, option.LongName));
             }
-            type.GetProperties().FirstOrDefault(p => p.IsDefined(typeof(ParserStateAttribute)))?.SetValue(options, state);
+            ParserStateAttribute.PropertyOf(options)?.SetValue(options, state);
             if (!help && state.Errors.Count == 0) return true;
             Console.WriteLine(type.GetMethods().First(m => m.IsDefined(typeof(HelpOptionAttribute))).Invoke(options, null));
             return false;
