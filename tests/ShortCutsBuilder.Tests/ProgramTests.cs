@@ -66,7 +66,7 @@ namespace ShortCutsBuilder.Tests
         {
             var lowerCase = "<com.dorlebex.tools.ShortCut><name>Tool</name><description>a tool</description><exePath>/bin/ls</exePath>" +
                 "<args>-l</args><workingDir/><type>menu</type></com.dorlebex.tools.ShortCut>";
-            Assert.Equal(0, Run(Item("Desktop", "Shell") + lowerCase + Item("DESKTOP", "Missing", "/no/such/file"), out var output));
+            Assert.Equal(0, Run(Item("Desktop", "Shell") + lowerCase + Item("DESKTOP", "Missing", "/no/such/file"), out _));
 
             var shell = File.ReadAllLines(Path.Combine(Desktop, "Shell.lnk"));
             Assert.Equal(new[] { "TargetPath=/bin/sh", "Arguments=-x", "Description=about Shell", "WorkingDirectory=/tmp" }, shell.Take(4));
