@@ -29,8 +29,6 @@ namespace ShortCutsBuilder
             res = res && CreateWin2012GlobalIcons(globalShortcuts);
             var globalDelShortcuts = shortcuts.Where(x => String.Compare(x.Type, "GlobalDelete", StringComparison.CurrentCultureIgnoreCase) == 0);
             res = res && CreateWin2012GlobalIcons(globalDelShortcuts);
-            var deskdelShortcuts = shortcuts.Where(x => String.Compare(x.Type, "DesktopDelete", StringComparison.CurrentCultureIgnoreCase) == 0);
-            res = res && CreateWin2012GlobalIcons(deskdelShortcuts);
             var menuDelShortcuts = shortcuts.Where(x => String.Compare(x.Type, "MenuDelete", StringComparison.CurrentCultureIgnoreCase) == 0);
             DeleteMenuIconsIfExists(menuDelShortcuts, options);
             var desktopDelShortcuts = shortcuts.Where(x => String.Compare(x.Type, "DesktopDelete", StringComparison.CurrentCultureIgnoreCase) == 0);
@@ -90,7 +88,7 @@ namespace ShortCutsBuilder
             {
                 if(String.IsNullOrEmpty(options.FileName)) Environment.Exit(-1);
                 XDocument doc = XDocument.Load(options.FileName);
-                IEnumerable<XElement> list = doc.Root.Descendants();
+                IEnumerable<XElement> list = doc.Elements();
 
                 var itemTagName = @"serviceimpl.tools.ShortcutsGenerator.ShortCut";
                 var items = LoadShortCuts(list, itemTagName).ToList();

@@ -73,6 +73,11 @@ namespace ShortCutsBuilder.Tests
             var tool = File.ReadAllLines(Path.Combine(Menu, "Group", "Tool.lnk"));
             Assert.Equal(new[] { "TargetPath=/bin/ls", "Arguments=-l", "Description=a tool", "WorkingDirectory=/bin" }, tool.Take(4));
             Assert.False(File.Exists(Path.Combine(Desktop, "Missing.lnk")));
+
+            // items under the root at any depth, each read once
+            Assert.Equal(0, Run("</list>" + Item("Desktop", "Top") + "<list><group>" + Item("Desktop", "Deep") + "</group>", out var output));
+            Assert.True(File.Exists(Path.Combine(Desktop, "Top.lnk")));
+            Assert.Single(output.Split('\n'), line => line.StartsWith("Creating link") && line.EndsWith("Deep.lnk"));
         }
 
         [Fact]
@@ -97,8 +102,8 @@ namespace ShortCutsBuilder.Tests
                 File.WriteAllText(path, "");
             }
 
-            Assert.Equal(0, Run(Item("MenuDelete", "Old") + Item("DesktopDelete", "Old") + Item("GlobalDelete", "Old"), out _));
-            Assert.All(old, path => Assert.False(File.Exists(path), path));
+            Assert.Equal(0, Run(Item("MenuDelete", "Old") + Item("DesktopDelete", "Old") + Item("GlobalDelete", "Old") + Item("DesktopDelete", "Shell"), out _));
+            Assert.All(old.Append(Path.Combine(Global, "Shell.lnk")), path => Assert.False(File.Exists(path), path));
             Assert.False(Directory.Exists(Path.Combine(Menu, "DorlebexPlus")));
             Assert.False(Directory.Exists(Path.Combine(Menu, "DorlebexGalaxy")));
         }
