@@ -19,7 +19,7 @@ namespace ShortCutsBuilder
                 System.Environment.Exit(-55);
             }
 
-            DeleteAllPerviosShortcuts(ShortCut.GetMenuPath());
+            DeleteAllPreviousShortcuts(ShortCut.GetMenuPath());
 
             var desktopShortcuts = shortcuts.Where(x => String.Compare(x.Type, "Desktop", StringComparison.CurrentCultureIgnoreCase) == 0);
             bool res = CreateDesktopIcons(desktopShortcuts);
@@ -38,7 +38,7 @@ namespace ShortCutsBuilder
             Environment.Exit(res ? 0 : -1);
         }
 
-        private static void DeleteAllPerviosShortcuts(string menuShortCut)
+        private static void DeleteAllPreviousShortcuts(string menuShortCut)
         {
             var plus = System.IO.Path.Combine(menuShortCut, @"DorlebexPlus");
             var galaxy = System.IO.Path.Combine(menuShortCut, @"DorlebexGalaxy"); 
@@ -78,7 +78,7 @@ namespace ShortCutsBuilder
 
         private static void DeleteGlobalIconsIfExists(IEnumerable<ShortCut> globalShortCutsList)
         {
-            globalShortCutsList.ToList().ForEach((ShortCut sh) => sh.deleteGlobaShlIfExist());
+            globalShortCutsList.ToList().ForEach((ShortCut sh) => sh.deleteGlobalShIfExist());
         }
 
         static IEnumerable<ShortCut> MenuShortCuts(string[] args, Options options)

@@ -119,7 +119,7 @@ namespace ShortCutsBuilder
             this.deleteShIfExist(DesktopPath);
         }
 
-        public void deleteGlobaShlIfExist()
+        public void deleteGlobalShIfExist()
         {
             this.deleteShIfExist(GlobalShortCutsPath);
         }
