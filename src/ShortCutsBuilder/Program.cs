@@ -12,7 +12,7 @@ namespace ShortCutsBuilder
         public static void Main(String[] args)
         {
             var options = new Options();
-            var shortcuts = MenuShortCuts(args, options).ToList();
+            var shortcuts = ReadShortCuts(args, options).ToList();
             if (shortcuts.Count == 0)
             {
                 System.Console.WriteLine("Shortcuts list is empty, exit -1");
@@ -81,7 +81,7 @@ namespace ShortCutsBuilder
             globalShortCutsList.ToList().ForEach((ShortCut sh) => sh.deleteGlobalShIfExist());
         }
 
-        static IEnumerable<ShortCut> MenuShortCuts(string[] args, Options options)
+        static IEnumerable<ShortCut> ReadShortCuts(string[] args, Options options)
         {
 
             if (CommandLine.Parser.Default.ParseArguments(args, options))
