@@ -33,8 +33,7 @@ namespace ShortCutsBuilder
             DeleteMenuIconsIfExists(menuDelShortcuts, options);
             var desktopDelShortcuts = shortcuts.Where(x => String.Compare(x.Type, "DesktopDelete", StringComparison.CurrentCultureIgnoreCase) == 0);
             DeleteDesktopIconsIfExists(desktopDelShortcuts);
-            var globalDelShortcutsitems = shortcuts.Where(x => String.Compare(x.Type, "GlobalDelete", StringComparison.CurrentCultureIgnoreCase) == 0);
-            DeleteGlobalIconsIfExists(globalDelShortcutsitems);
+            DeleteGlobalIconsIfExists(globalDelShortcuts);
             Environment.Exit(res ? 0 : -1);
         }
 
